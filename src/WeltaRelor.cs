@@ -594,6 +594,7 @@ namespace DORBERIA.ZALVITRA.Export
                     {
                         chart.Columns[j].Caption = Languages["Pin"];
                         chart.Columns[j].Alignment = ColumnHorizontalAlignment.Center;
+                        chart.Columns[j].Format = "showdatasourcename";
 
                         lockColumnIndex = j;
                         continue;
@@ -601,7 +602,7 @@ namespace DORBERIA.ZALVITRA.Export
                     else if (chart.Columns[j].FieldName.Equals("CreateTime", StringComparison.OrdinalIgnoreCase))
                     {
                         chart.Columns[j].Caption = Languages["Create Time"];
-                        chart.Columns[j].Format = "{0:MM/dd/yyyy HH:ss:mm}";
+                        chart.Columns[j].Format = "{0:MM/dd/yyyy HH:mm:ss}";
                         continue;
                     }
                     else if (chart.Columns[j].FieldName.Equals("Content", StringComparison.OrdinalIgnoreCase))
