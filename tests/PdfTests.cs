@@ -29,6 +29,29 @@ namespace DORBERIA.ZALVITRA.Export.Tests
         }
 
         [Fact]
+        public void ConvertChartToPdf_MessageGridTakesCaptionsFromLanguagesAndColumnsByFieldName()
+        {
+            GridResult grid = new GridResult()
+            {
+                Name = "Messages",
+                ClassIID = "dd84f196-0028-4e38-a36d-27c214f65c53",
+                Pivots = new Pivot[0],
+                EColumns = new ExtensionColumn[0],
+                Columns = new[]
+                {
+                    new ChartGridColumn() { FieldName = "Content", Caption = "text", Visible = true },
+                    new ChartGridColumn() { FieldName = "Lock", Caption = "lock", Visible = true }
+                },
+                Rows = new[] { new ChartGridRow() { Values = new[] { ExcelAndHtmlTests.Cell("hello", "hello"), ExcelAndHtmlTests.Cell(1, "1") } } }
+            };
+            WeltaRelor relor = new WeltaRelor(ExcelAndHtmlTests.Languages, new[] { "Lock", "Content" });
+            using (PdfDocument pdf = PdfDocument.Open(relor.ConvertChartToPdf(grid, null, false, null)))
+            {
+                Assert.Equal("Messages Pinned Message True hello", Words(pdf.GetPage(1)));
+            }
+        }
+
+        [Fact]
         public void ConvertChartToPdf_CarriesRowsThatDoNotFitToNextPageUnderTheHeader()
         {
             GridResult grid = ExcelAndHtmlTests.Grid();
