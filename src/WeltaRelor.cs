@@ -458,7 +458,7 @@ namespace DORBERIA.ZALVITRA.Export
                         value = value.Replace("<br/>", "\r\n");
                     }
                     ret.Values.Add(value);
-                    if (!string.IsNullOrEmpty(cgr.Values[ColumnValueIndexs[i]].Color))
+                    if (cgr.Values[ColumnValueIndexs[i]] != null && !string.IsNullOrEmpty(cgr.Values[ColumnValueIndexs[i]].Color))
                     { ret.Colors.Add(String2Color(cgr.Values[ColumnValueIndexs[i]].Color)); }
                     else
                         ret.Colors.Add(Colors.Black);
