@@ -15,6 +15,11 @@ namespace DORBERIA.ZALVITRA.Export
     {
         private const string splchar = "ξ";
 
+        /// <summary>
+        /// The ClassIID of the message grid, whose Pin, CreateTime and Content columns take their captions from Languages.
+        /// </summary>
+        internal const string MessageGridIID = "DD84F196-0028-4E38-A36D-27C214F65C53";
+
         public byte[] RetByte;
 
         //FIC图片的名称
@@ -187,7 +192,7 @@ namespace DORBERIA.ZALVITRA.Export
             tableObject.TotalColumnIndexs = new List<int>();
 
             #region 处理表列
-            if (chart.ClassIID.ToUpper() == "DD84F196-0028-4E38-A36D-27C214F65C53")
+            if (chart.ClassIID.ToUpper() == MessageGridIID)
             {
                 var lockColumnIndex = 0;
                 for (int j = 0; j < chart.Columns.Length; j++)
@@ -227,7 +232,7 @@ namespace DORBERIA.ZALVITRA.Export
                 {
                     if (cgc.Visible == true)
                     {
-                        if (((chart.ClassIID.ToUpper() == "DD84F196-0028-4E38-A36D-27C214F65C53") && cgc.FieldName == s) ||
+                        if (((chart.ClassIID.ToUpper() == MessageGridIID) && cgc.FieldName == s) ||
                             (cgc.Caption == s))
                         {
                             OrderColumn.Add(cgc);
@@ -585,7 +590,7 @@ namespace DORBERIA.ZALVITRA.Export
             ChartGridRow rdr = null;
 
             #region treatment of the header of Grid column
-            if (chart.ClassIID.ToUpper() == "DD84F196-0028-4E38-A36D-27C214F65C53")
+            if (chart.ClassIID.ToUpper() == MessageGridIID)
             {
                 var lockColumnIndex = 0;
                 for (int j = 0; j < chart.Columns.Length; j++)
@@ -628,7 +633,7 @@ namespace DORBERIA.ZALVITRA.Export
                 {
                     if (cgc.Visible == true)
                     {
-                        if (((chart.ClassIID.ToUpper() == "DD84F196-0028-4E38-A36D-27C214F65C53") && cgc.FieldName == s) ||
+                        if (((chart.ClassIID.ToUpper() == MessageGridIID) && cgc.FieldName == s) ||
                             (cgc.Caption == s))
                         {
                             OrderColumn.Add(cgc);
@@ -688,7 +693,7 @@ namespace DORBERIA.ZALVITRA.Export
                 chartformateddata.FormatCode = "";
                 chartformateddata.CFont = new CellFont();
                 chartformateddata.CFont.FontSize = (double)14;
-                if (this.ShowRefreshTime && chart.ClassIID.ToUpper() != "DD84F196-0028-4E38-A36D-27C214F65C53")
+                if (this.ShowRefreshTime && chart.ClassIID.ToUpper() != MessageGridIID)
                 {
                     chartformateddata.Value = chart.Name + "   As Of " + chart.TempValue;
                 }

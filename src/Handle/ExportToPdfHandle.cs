@@ -16,7 +16,6 @@ namespace DORBERIA.ZALVITRA.Export.Handle
     /// </summary>
     public class ExportToPdfHandle
     {
-        private const string MessageGridIID = "DD84F196-0028-4E38-A36D-27C214F65C53";
         private const double PageMargin = 20;
         private const double DefaultRowHeight = 20;
         //Arial where it is installed (Windows), else the DejaVu fonts of Linux
@@ -156,7 +155,7 @@ namespace DORBERIA.ZALVITRA.Export.Handle
 
         private void DrawGrid(GridResult chart, Dictionary<string, string> languages, string[] orderColumnNames)
         {
-            bool messageGrid = string.Equals(chart.ClassIID, MessageGridIID, StringComparison.OrdinalIgnoreCase);
+            bool messageGrid = string.Equals(chart.ClassIID, WeltaRelor.MessageGridIID, StringComparison.OrdinalIgnoreCase);
             if (messageGrid)
             {
                 for (int j = 0; j < chart.Columns.Length; j++)
