@@ -338,7 +338,7 @@ namespace DORBERIA.ZALVITRA.Export
             XpsFreeChartObject freeObject = new XpsFreeChartObject();
 
             freeObject.FreeChartModel = chart;
-            freeObject.DefaultCellContentType = 1;
+            freeObject.DefaultCellContentType = CellContentType.RTextBlock;
             freeObject.Language = "en-US";
             freeObject.SpecifyFieldName = "FI_DT_LEVEL_DOT_FIELD";
             if (this.ImageNames == null)

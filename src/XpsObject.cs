@@ -53,10 +53,7 @@ namespace DORBERIA.ZALVITRA.Export
     {
         public ScorecardResult FreeChartModel { get; set; }
 
-        /// <summary>
-        /// A CellContentType value.
-        /// </summary>
-        public int DefaultCellContentType { get; set; }
+        public CellContentType DefaultCellContentType { get; set; }
 
         public string Language { get; set; }
 
