@@ -258,7 +258,7 @@ namespace DORBERIA.ZALVITRA.Export
                     }
                 }
             }
-            decimal MaxWidth = new decimal();
+            decimal MaxWidth = 0;
             RDataTable rdt = new RDataTable();
             for (int i = 0; i < OrderColumn.Count; i++)
             {
@@ -492,7 +492,7 @@ namespace DORBERIA.ZALVITRA.Export
         private System.Windows.Media.Color String2Color(string f)
         {
             System.Drawing.Color clr = System.Drawing.ColorTranslator.FromHtml(f);
-            return System.Windows.Media.Color.FromArgb((Byte)clr.A, (Byte)clr.R, (Byte)clr.G, (Byte)clr.B);
+            return System.Windows.Media.Color.FromArgb(clr.A, clr.R, clr.G, clr.B);
         }
         /// <summary>
         /// 得到XPS导出的时候的带导出文件的XZ标签半晌对象列表
@@ -692,7 +692,7 @@ namespace DORBERIA.ZALVITRA.Export
                 chartformateddata.DataType = CellDataType.String;
                 chartformateddata.FormatCode = "";
                 chartformateddata.CFont = new CellFont();
-                chartformateddata.CFont.FontSize = (double)14;
+                chartformateddata.CFont.FontSize = 14;
                 if (this.ShowRefreshTime && chart.ClassIID.ToUpper() != MessageGridIID)
                 {
                     chartformateddata.Value = chart.Name + "   As Of " + chart.TempValue;
@@ -801,7 +801,7 @@ namespace DORBERIA.ZALVITRA.Export
                 chartformateddata.DataType = CellDataType.String;
                 chartformateddata.FormatCode = "";
                 chartformateddata.CFont = new CellFont();
-                chartformateddata.CFont.FontSize = (double)14;
+                chartformateddata.CFont.FontSize = 14;
                 chartformateddata.Value = chart.Title;
                 chartformateddata.MergedCellsPosition = "A" + currentRowIndex + ":" + ConvertColNumber(columnCount) + currentRowIndex;
                 lie.Add(chartformateddata);
@@ -858,7 +858,7 @@ namespace DORBERIA.ZALVITRA.Export
             {
                 if (chart.Pivots.Where(p => p.Position == 0).Count() > 0)
                 {
-                    lie = new List<IOpenXmlExcelStyleAndData>(); ;
+                    lie = new List<IOpenXmlExcelStyleAndData>();
                     currentRowIndex++;
                     rl.Add(lie);
 
@@ -1027,13 +1027,13 @@ namespace DORBERIA.ZALVITRA.Export
             {
                 string s = rtnValue.ToString();
                 if (Regex.Match(s, @"\d{4}-[01]\d-[0-3]\dT[0-2]\d:[0-5]\d:[0-5]\d").Success)
-                                    {
-                                        try
-                                        {
-                                            rtnValue = DateTime.Parse(s);
-                                        }
-                                        catch { }
-                                    }
+                {
+                    try
+                    {
+                        rtnValue = DateTime.Parse(s);
+                    }
+                    catch { }
+                }
 
             }
 
